@@ -2,8 +2,6 @@ using FastReport;
 using FastReport.Export;
 using FastReport.Export.Csv;
 using FastReport.Export.Pdf;
-using FastReport.Export.Text;
-using FastReport.Export.Xml;
 using FastReport.Data;
 using FastReport.Utils;
 using System;
