@@ -40,7 +40,7 @@ namespace FRReport
 
             for (int i = 1; i < args.Length; i = i + 2)
             {
-                string key = (args[i].Length > 1 && parameterPrefix.Contains(args[i].ElementAt(0))) ? (args[i].Substring(1).ToUpper()) : null;
+                string key = (args[i].Length > 1 && parameterPrefix.Contains(args[i][0])) ? (args[i].Substring(1).ToUpper()) : null;
                 string value = (i + 1 < args.Length) ? args[i + 1] : null;
                 if (!string.IsNullOrWhiteSpace(key) && !string.IsNullOrWhiteSpace(value))
                 {
